@@ -1,0 +1,4 @@
+public partial class Default
+{
+    protected global::Telerik.Web.UI.RadGrid destinationCodesGrid;
+}
