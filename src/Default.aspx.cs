@@ -18,11 +18,11 @@ public partial class Default : System.Web.UI.Page
     {
         if (e.CommandName == "ExpandCollapse")
         {
-            var groupItem = e.Item as GridDataItem;
+            var dialItem = e.Item as GridDataItem;
 
-            if (groupItem.Expanded == false)
+            if (dialItem.Expanded == false)
             {
-                var childItem = groupItem.ChildItem;
+                var childItem = dialItem.ChildItem;
                 string dialId = Convert.ToString(((GridEditableItem)childItem.ParentItem).GetDataKeyValue("DialID"));
             }
         }
